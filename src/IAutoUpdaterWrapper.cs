@@ -1,0 +1,9 @@
+using System;
+
+namespace NativeDsqSignatureApp
+{
+    public interface IAutoUpdaterWrapper
+    {
+        Boolean UpdateApp(String applicationManifestUrl);
+    }
+}

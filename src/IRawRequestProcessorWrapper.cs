@@ -1,0 +1,9 @@
+using System;
+
+namespace NativeDsqSignatureApp
+{
+    public interface IRawRequestProcessorWrapper
+    {
+        Boolean ProcessRequest(String rawRequest, ref String rawResponse);
+    }
+}

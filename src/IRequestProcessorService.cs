@@ -1,0 +1,9 @@
+using System;
+
+namespace NativeDsqSignatureApp
+{
+    public interface IRequestProcessorService
+    {
+        Boolean Process(String jsonRequest, ref String jsonResponse);
+    }
+}
