@@ -75,7 +75,7 @@ namespace NativeDsqSignatureApp
 			try
 			{
 				my.Open (OpenFlags.ReadOnly);
-				certificates = my.Certificates;
+				certificates = new X509Certificate2Collection(my.Certificates);
 			}
             catch (Exception)
             {
