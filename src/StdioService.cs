@@ -54,12 +54,13 @@ namespace NativeDsqSignatureApp
             {
                 using (Stream stdout = Console.OpenStandardOutput())
                 {
-                    Byte[] buffer = BitConverter.GetBytes(outputMessage.Length);
+                    Byte[] message = Encoding.UTF8.GetBytes(outputMessage);
+                    Byte[] buffer = BitConverter.GetBytes(message.Length);
                     stdout.WriteByte(buffer[0]);
                     stdout.WriteByte(buffer[1]);
                     stdout.WriteByte(buffer[2]);
                     stdout.WriteByte(buffer[3]);
-                    Console.Write(outputMessage);
+                    stdout.Write(message, 0, message.Length);
                 }
             }
         }
@@ -102,11 +103,13 @@ namespace NativeDsqSignatureApp
 
                 stdin.Read(buffer, 0, 4);
                 length = BitConverter.ToInt32(buffer, 0);
+                Byte[] message = new Byte[length];
 
                 for (Int32 i = 0; i < length; i++)
                 {
-                    readMessage += ((Char)stdin.ReadByte()).ToString();
+                    message[i] = (Byte)stdin.ReadByte();
                 }
+                readMessage = Encoding.UTF8.GetString(message);
 
                 if (String.IsNullOrEmpty(readMessage))
                 {					

@@ -47,11 +47,11 @@ namespace NativeDsqSignatureApp.Tests
         {
             using (Process program = Start(typeof(RequestProcessorService).Assembly.Location))
             {
-                String first = Exchange(program, "{\"commandCode\":3,\"id\":\"1\"}");
+                String first = Exchange(program, "{\"commandCode\":3,\"id\":\"Hélène\"}");
                 String second = Exchange(program, "{\"commandCode\":2,\"id\":\"2\"}");
 
                 Assert.Contains("\"errorCode\":0", first);
-                Assert.Contains("\"id\":\"1\"", first);
+                Assert.Contains("\"id\":\"Hélène\"", first);
                 Assert.Contains("\"errorCode\":0", second);
                 Assert.Contains("\"id\":\"2\"", second);
                 Assert.True(program.WaitForExit(10000));
