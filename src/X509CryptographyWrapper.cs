@@ -178,7 +178,7 @@ namespace NativeDsqSignatureApp
             XmlElement signedXmlElement = signedXml.GetXml();
             
             // Serialize signature element
-            string document = signedXmlElement.OuterXml.Replace(Environment.NewLine, "");
+            string document = signedXmlElement.OuterXml;
             
             return document;
         }

@@ -39,7 +39,7 @@ namespace NativeDsqSignatureApp.Tests
         [Fact]
         public void SignMessageGivesAnXmlAndAPkcs7SignatureOfTheContent()
         {
-            NativeMessageResponse response = Sign(TestCryptographyWrapper.Processor(true, "alice"), "[\"alice@example.org\",\"héllo\",\"DSQ\"]");
+            NativeMessageResponse response = Sign(TestCryptographyWrapper.Processor(true, "alice"), "[\"alice@example.org\",\"héllo\\nworld\",\"DSQ\"]");
 
             Assert.Equal(0, response.errorCode);
             XmlDocument document = new XmlDocument();
@@ -50,12 +50,12 @@ namespace NativeDsqSignatureApp.Tests
             Assert.True(signedXml.CheckSignature());
             XmlNamespaceManager namespaces = new XmlNamespaceManager(document.NameTable);
             namespaces.AddNamespace("ds", SignedXml.XmlDsigNamespaceUrl);
-            Assert.Equal("héllo", document.SelectSingleNode("//ds:Object[@Id='DSQ']", namespaces).InnerText);
+            Assert.Equal("héllo\nworld", document.SelectSingleNode("//ds:Object[@Id='DSQ']", namespaces).InnerText);
 
             SignedCms signedCms = new SignedCms();
             signedCms.Decode(Convert.FromBase64String(response.commandResultData[1]));
             signedCms.CheckSignature(true);
-            Assert.Equal("héllo", Encoding.UTF8.GetString(signedCms.ContentInfo.Content));
+            Assert.Equal("héllo\nworld", Encoding.UTF8.GetString(signedCms.ContentInfo.Content));
         }
 
         [Fact]
