@@ -104,7 +104,7 @@ namespace NativeDsqSignatureApp
                     String usernameTmp = String.Empty;
                     String rawExtensionData = Convert.ToBase64String(x509Extension.RawData);
                     usernameTmp = Encoding.Default.GetString(Convert.FromBase64String(rawExtensionData));
-					username = usernameTmp.Substring (USERNAME_POSITION, usernameTmp.Length - USERNAME_POSITION);
+					username = (usernameTmp.Length > USERNAME_POSITION) ? usernameTmp.Substring (USERNAME_POSITION, usernameTmp.Length - USERNAME_POSITION) : String.Empty;
                     break;
                 }
             }

@@ -65,6 +65,7 @@ namespace NativeDsqSignatureApp.Tests
             Assert.Equal(13, Sign(TestCryptographyWrapper.Processor(true, "alice"), "[\"alice@example.org\",\"\",\"DSQ\"]").errorCode);
             Assert.Equal(13, Sign(TestCryptographyWrapper.Processor(true, "alice"), "[\"alice@example.org\",\"hello\"]").errorCode);
             Assert.Equal(11, Sign(TestCryptographyWrapper.Processor(true, "expired"), "[\"bob@example.org\",\"hello\",\"DSQ\"]").errorCode);
+            Assert.Equal(0, Sign(TestCryptographyWrapper.Processor(true, "server", "alice"), "[\"alice@example.org\",\"hello\",\"DSQ\"]").errorCode);
 
             NativeMessageResponse latest = Sign(TestCryptographyWrapper.Processor(true, "alice-later", "alice"), "[\"alice@example.org\",\"hello\",\"DSQ\"]");
             SignedCms signedCms = new SignedCms();
