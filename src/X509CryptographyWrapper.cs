@@ -22,12 +22,10 @@ namespace NativeDsqSignatureApp
 
 			if (certificate2.HasPrivateKey)
 			{
-				using (RSACryptoServiceProvider rsa = (RSACryptoServiceProvider)certificate2.PrivateKey)
+				RSACryptoServiceProvider rsa = (RSACryptoServiceProvider)certificate2.PrivateKey;
+				if (rsa.CspKeyContainerInfo != null)
 				{
-					if (rsa.CspKeyContainerInfo != null)
-					{
-						containerName = rsa.CspKeyContainerInfo.UniqueKeyContainerName;
-					}
+					containerName = rsa.CspKeyContainerInfo.UniqueKeyContainerName;
 				}
 			}
 

@@ -1,4 +1,5 @@
 using System;
+using System.Security.Cryptography.X509Certificates;
 using Xunit;
 
 namespace NativeDsqSignatureApp.Tests
@@ -19,6 +20,16 @@ namespace NativeDsqSignatureApp.Tests
             Assert.Equal("O=Tests, CN=Alice Tester", response.commandResultData[0]);
             Assert.Equal("alice@example.org", response.commandResultData[1]);
             Assert.NotEmpty(response.commandResultData[2]);
+        }
+
+        [Fact]
+        public void ReadingTheContainerLeavesTheKeyUsableForSigning()
+        {
+            X509CertificateService service = new X509CertificateService();
+            X509Certificate2 certificate = TestCryptographyWrapper.Load("alice");
+
+            Assert.NotEmpty(service.FindContainer(certificate));
+            Assert.StartsWith("<Signature", service.Sign("hello", certificate, "DSQ"));
         }
 
         [Fact]
