@@ -50,7 +50,9 @@ namespace NativeDsqSignatureApp
             }
             catch(CryptographicException exception)
             {
-                if(exception.Message.ToLower().Contains("keyset does not exist") || 
+                if(exception.HResult == unchecked((Int32)0x80090016) || // NTE_BAD_KEYSET
+                    exception.HResult == unchecked((Int32)0x8010002E) || // SCARD_E_NO_READERS_AVAILABLE
+                    exception.Message.ToLower().Contains("keyset does not exist") || 
                     exception.Message.ToLower().Contains("cannot find a smart card reader"))
                 {
                     isSmartCardConnected = false;
