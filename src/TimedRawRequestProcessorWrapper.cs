@@ -19,36 +19,34 @@ namespace NativeDsqSignatureApp
             Boolean isContinueNativeApp = true;
             String jsonResponse = null;
 
-            using (AutoResetEvent processingDoneEvent = new AutoResetEvent(false))
+            AutoResetEvent processingDoneEvent = new AutoResetEvent(false);
+
+            Thread thread = new Thread(() =>
             {
-                Thread thread = new Thread(() =>
+                try
                 {
-                    try
-                    {
-                        isContinueNativeApp = requestProcessorService.Process(rawRequest, ref jsonResponse);
-                    }
-                    catch (Exception)
-                    {
-                        isContinueNativeApp = false;
-                    }
-                    finally
-                    {
-                        processingDoneEvent.Set();
-                    }
-                });
-                
-                thread.Start();
-
-                Boolean isProcessingDone = processingDoneEvent.WaitOne(timeoutInMilliseconds);
-
-                if (!isProcessingDone)
-                {
-                    throw new TimeoutException();
+                    isContinueNativeApp = requestProcessorService.Process(rawRequest, ref jsonResponse);
                 }
+                catch (Exception)
+                {
+                    isContinueNativeApp = false;
+                }
+                finally
+                {
+                    processingDoneEvent.Set();
+                }
+            });
+            
+            thread.Start();
 
-                rawResponse = jsonResponse;
+            Boolean isProcessingDone = processingDoneEvent.WaitOne(timeoutInMilliseconds);
 
+            if (!isProcessingDone)
+            {
+                throw new TimeoutException();
             }
+
+            rawResponse = jsonResponse;
 
             return isContinueNativeApp;
         }
