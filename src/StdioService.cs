@@ -25,6 +25,7 @@ namespace NativeDsqSignatureApp
         /// </summary>
         public String ReadInputMessage(Int32 timeoutInMilliseconds)
         {
+            String readMessage = null;
             startReadingEvent.Set();
 
             try
@@ -35,15 +36,14 @@ namespace NativeDsqSignatureApp
                 {
                     throw new TimeoutException();
                 }
+
+                readMessage = this.readMessage;
             }
             finally
             {
                 CloseReading();
+                InitReading();
             }
-
-            String readMessage = this.readMessage;
-            
-            InitReading();
 
             return readMessage;
         }
