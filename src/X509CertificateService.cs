@@ -99,11 +99,9 @@ namespace NativeDsqSignatureApp
             {
 				X509Extension x509Extension = x509Extensions.Current;
 
-				if (x509Extension.Oid.Value.ToString ().Equals (USERNAME_OID))
+				if (x509Extension.Oid.Value.Equals (USERNAME_OID))
                 {
-                    String usernameTmp = String.Empty;
-                    String rawExtensionData = Convert.ToBase64String(x509Extension.RawData);
-                    usernameTmp = Encoding.Default.GetString(Convert.FromBase64String(rawExtensionData));
+                    String usernameTmp = Encoding.Default.GetString(x509Extension.RawData);
 					username = (usernameTmp.Length > USERNAME_POSITION) ? usernameTmp.Substring (USERNAME_POSITION, usernameTmp.Length - USERNAME_POSITION) : String.Empty;
                     break;
                 }
