@@ -38,7 +38,7 @@ namespace NativeDsqSignatureApp
 
             try
             {
-                CspParameters csp = new CspParameters((Int32)1, // PROV_RSA_FULL
+                CspParameters csp = new CspParameters(1, // PROV_RSA_FULL
                                                       PROVIDER_NAME,
                                                       containerName);
                 csp.Flags = CspProviderFlags.UseExistingKey | CspProviderFlags.NoPrompt;
